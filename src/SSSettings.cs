@@ -1,0 +1,117 @@
+namespace LanraVex.Modules.LanraVexGallery
+{
+    /// <summary>
+    /// The settings of one gallery module, as read from its XML settings file and then adjusted
+    /// for the script. Every value is kept as text.
+    /// </summary>
+    public class SSSettings
+    {
+        public string GalleryID { get; set; }
+        public string DisplayType { get; set; }
+        public string LightboxType { get; set; }
+        public string LightboxPadding { get; set; }
+        public string LightboxOpacity { get; set; }
+        public string ShowMediaTitle { get; set; }
+        public string ShowMediaDescription { get; set; }
+        public string ShowMediaTitleThumbnail { get; set; }
+        public string ShowPlayPause { get; set; }
+        public string ShowNavigation { get; set; }
+        public string DisplayNestedGalleries { get; set; }
+        public string ShowGalleryTitle { get; set; }
+        public string ShowGalleryDescription { get; set; }
+        public string SliderEffect { get; set; }
+        public string ASSInterval { get; set; }
+        public string NGShowName { get; set; }
+        public string NGShowdescription { get; set; }
+        public string TGCSSFile { get; set; }
+        public string OpenMediaUrl { get; set; }
+        public string NewWindow { get; set; }
+        public string SSImageHeight { get; set; }
+        public string SSImageWidth { get; set; }
+        public string NothngOnClick { get; set; }
+        public string TGImageHeight { get; set; }
+        public string TGImageWidth { get; set; }
+        public string LightboxTitle { get; set; }
+        public string LightboxDescription { get; set; }
+        public string ChameleonFullscreen { get; set; }
+        public string Qtip2Show { get; set; }
+        public string Qtip2ShowTitle { get; set; }
+        public string Qtip2ShowDescription { get; set; }
+        public string Qtip2ShowPosition { get; set; }
+        public string Qtip2ShowStlye { get; set; }
+        public string ChameleonEnableDragging { get; set; }
+        public string SSAutoSlidePause { get; set; }
+        public string OverlayGallery { get; set; }
+        public string LightboxShowPrint { get; set; }
+        public string LightboxShowEmail { get; set; }
+        public string LightboxSocialSharing { get; set; }
+        public string SocialSharingButtons { get; set; }
+        public string ShowTwitter { get; set; }
+        public string ShowFacebook { get; set; }
+        public string ShowGooglePlus { get; set; }
+        public string CSSThemeDisplayStyle { get; set; }
+        public string ThumbPanelHeight { get; set; }
+        public string ThumbPanelWidth { get; set; }
+        public string ThumbPanelX { get; set; }
+        public string ThumbPanelY { get; set; }
+        public string ThumbDirection { get; set; }
+        public string ThumbPanelInOut { get; set; }
+        public string ThumbPanelLRTB { get; set; }
+        public string CategoryHeight { get; set; }
+        public string CategoryWidth { get; set; }
+        public string CategoryX { get; set; }
+        public string CategoryY { get; set; }
+        public string CategoryDirection { get; set; }
+        public string CategoryInOut { get; set; }
+        public string CategoryLRTB { get; set; }
+        public string ImapgePanelWidth { get; set; }
+        public string ImapgePanelHeight { get; set; }
+        public string ImapgePanelTopX { get; set; }
+        public string ImapgePanelTopY { get; set; }
+        public string CaptionX { get; set; }
+        public string CaptionY { get; set; }
+        public string CaptionWidth { get; set; }
+        public string CaptionHeight { get; set; }
+        public string CaptionLRTB { get; set; }
+        public string CaptionInOut { get; set; }
+        public string GalleryCaptionX { get; set; }
+        public string GalleryCaptionY { get; set; }
+        public string GalleryCaptionWidth { get; set; }
+        public string GalleryCaptionHeight { get; set; }
+        public string GalleryCaptionLRTB { get; set; }
+        public string GalleryCaptionInOut { get; set; }
+        public string SSImageWidthResponsive { get; set; }
+        public string SSImageHeightResponsive { get; set; }
+        public string ThumbPanelWidthResponsive { get; set; }
+        public string ThumbPanelHeightResponsive { get; set; }
+        public string ThumbPanelXResponsive { get; set; }
+        public string ThumbPanelYResponsive { get; set; }
+        public string CategoryWidthResponsive { get; set; }
+        public string CategoryHeightResponsive { get; set; }
+        public string CategoryXResponsive { get; set; }
+        public string CategoryYResponsive { get; set; }
+        public string CaptionWidthResponsive { get; set; }
+        public string CaptionHeightResponsive { get; set; }
+        public string CaptionXResponsive { get; set; }
+        public string CaptionYResponsive { get; set; }
+        public string GalleryCaptionWidthResponsive { get; set; }
+        public string GalleryCaptionHeightResponsive { get; set; }
+        public string GalleryCaptionXResponsive { get; set; }
+        public string GalleryCaptionYResponsive { get; set; }
+        public string ImapgePanelWidthResponsive { get; set; }
+        public string ImapgePanelHeightResponsive { get; set; }
+        public string ChameleonLayoutTypePreset { get; set; }
+        public string FixedResponsiveLayoutTypeSelect { get; set; }
+        public string ImageStretch { get; set; }
+        public string LightboxSelection { get; set; }
+        public string ChameleonFullscreenAutoHide { get; set; }
+        public string PlayOnLoad { get; set; }
+        public string InitialVolume { get; set; }
+        public string NGThumbHeight { get; set; }
+        public string NGThumbWidth { get; set; }
+        public string EbnableUserUpload { get; set; }
+        public string NestedCategory { get; set; }
+        public string HeightReferencesWidth { get; set; }
+        public string EnableWebpImages { get; set; }
+    }
+}
