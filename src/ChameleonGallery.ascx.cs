@@ -678,7 +678,7 @@ namespace LanraVex.Modules.LanraVexGallery
                 }
                 else
                 {
-                    settings.InitialVolume = "0.8";
+                    settings.InitialVolume = "80";
                 }
                 // The stored volume is treated as a percentage, for example 80 becomes 0.8. The
                 // comma replacement keeps the decimal point valid in script under cultures that
@@ -1415,7 +1415,7 @@ namespace LanraVex.Modules.LanraVexGallery
                         settings.CaptionX +
                         settings.CaptionY +
                         settings.CaptionXResponsive +
-                        settings.CaptionXResponsive +
+                        settings.CaptionYResponsive +
                         settings.ShowGalleryDescription.ToLower() +
                         settings.GalleryCaptionHeight +
                         settings.GalleryCaptionWidth +
@@ -1425,7 +1425,7 @@ namespace LanraVex.Modules.LanraVexGallery
                         settings.GalleryCaptionX +
                         settings.GalleryCaptionY +
                         settings.GalleryCaptionXResponsive +
-                        settings.GalleryCaptionXResponsive +
+                        settings.GalleryCaptionYResponsive +
                         settings.ShowNavigation.ToLower() +
                         arrowDirection +
                         arrowPositionXleft.ToString() +
