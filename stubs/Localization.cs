@@ -5,7 +5,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Web.Hosting;
+using System.Web;
 using System.Xml;
 
 namespace DotNetNuke.Services.Localization
@@ -58,10 +58,12 @@ namespace DotNetNuke.Services.Localization
 
         private static string ReadResource(string key, string virtualPath)
         {
+            // Resources are read for the current request; outside one there are none.
+            HttpContext context = HttpContext.Current;
             string file;
             try
             {
-                file = HostingEnvironment.MapPath(virtualPath);
+                file = context == null ? null : context.Server.MapPath(virtualPath);
             }
             catch (Exception)
             {

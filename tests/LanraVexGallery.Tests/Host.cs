@@ -32,7 +32,7 @@ namespace LanraVexGallery.Tests
             start.EnvironmentVariables["PORT"] = port.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = FreePort().ToString();
             process = Process.Start(start);
-            Until(() => Get("?mid=0").Contains("</html>"), 300);
+            Until(() => Get("?mid=1").Contains("</html>"), 300);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace LanraVexGallery.Tests
             request.UserAgent = userAgent;
             request.Accept = accept;
             request.Headers["Accept-Language"] = acceptLanguage;
-            request.Timeout = 120000;
+            request.Timeout = 30000;
             try
             {
                 using (var response = request.GetResponse())
@@ -99,6 +99,8 @@ namespace LanraVexGallery.Tests
         {
             string config = File.ReadAllText(Path.Combine(Repo, "host/web.config"));
             File.WriteAllText(Path.Combine(site, "web.config"), config.Replace("value=\"en-US\"", "value=\"" + locales + "\""));
+            // A request that comes while the application unloads can be lost.
+            Thread.Sleep(3000);
             Until(done, 60);
         }
 
