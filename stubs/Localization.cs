@@ -36,7 +36,7 @@ namespace DotNetNuke.Services.Localization
         /// <summary>
         /// The text of a key in a .resx file at a virtual path, from the file of the language
         /// beside it where that holds the key, else from the neutral file. A key without a dot
-        /// stands for its ".Text" entry. Null where neither file or key is there.
+        /// stands for its ".Text" entry. Null where no file holds the key.
         /// </summary>
         public static string GetString(string key, string resourceFile, string language)
         {
