@@ -30,14 +30,11 @@ namespace LanraVex.Modules.LanraVexGallery
         // The texts of the lightbox options, in the settings control's local resource file.
         private static readonly string[] localizedKeys = { "ShowThumbnails", "ShowDetailsPanel", "ShowComments", "ShowCommentForm", "CommentEdit", "CommentDelete", "ShowSharingButtons" };
 
+        // The site's paths serve none of the members that the gallery calls.
         public SocialMediaBoxController(string applicationPath, string siteUrl)
         {
-            ApplicationPath = applicationPath;
-            SiteUrl = siteUrl;
         }
 
-        public string ApplicationPath { get; private set; }
-        public string SiteUrl { get; private set; }
         public string pageURL { get; set; }
         public string localizedValues { get; private set; }
         public SmbMainSettings smbMainSettings { get; private set; }
