@@ -82,7 +82,7 @@ namespace LanraVexGallery.Tests
                 using (var response = request.GetResponse())
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
-                    return Regex.Replace(reader.ReadToEnd(), @"\s", "");
+                    return Strip(reader.ReadToEnd());
                 }
             }
             catch (WebException)
