@@ -12,7 +12,7 @@ dotnet build src/LanraVexGallery.csproj -nologo -v q
 mkdir -p "$SITE/bin" "$SITE/App_Data" "$MODULE"
 cp src/bin/Debug/net48/*.dll "$SITE/bin/"
 cp host/Default.aspx host/web.config "$SITE/"
-cp -r src/ChameleonGallery.ascx src/App_LocalResources src/Controls src/Settings "$MODULE/"
+cp -r src/ChameleonGallery.ascx src/App_LocalResources src/Settings "$MODULE/"
 [ -f "$SITE/App_Data/LanraVexGallery.db" ] || sqlite3 "$SITE/App_Data/LanraVexGallery.db" < src/LanraVexGallery.sql
 
 cat > "$SITE/nginx.conf" <<CONF

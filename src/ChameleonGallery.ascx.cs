@@ -150,7 +150,7 @@ namespace LanraVex.Modules.LanraVexGallery
                 // One settings file exists per module instance, with ModuleId appended to the
                 // name. A missing file makes Load throw, and the whole method falls to the outer
                 // catch, so nothing is rendered.
-                settingsXml.Load(Server.MapPath(string.Format("DesktopModules/{0}/Controls/Settings/ChameleonGallerySETTINGS{1}.xml", base.ControlPath.Replace("/DesktopModules/", ""), base.ModuleId)));
+                settingsXml.Load(Server.MapPath(string.Format("DesktopModules/{0}Settings/ChameleonGallerySETTINGS{1}.xml", base.ControlPath.Replace("/DesktopModules/", ""), base.ModuleId)));
 
                 XmlNode root = settingsXml.DocumentElement;
 
@@ -754,11 +754,11 @@ namespace LanraVex.Modules.LanraVexGallery
                 {
                     if (settings.CategoryInOut == "In" || settings.CategoryInOut == "In-MN")
                     {
-                        if (settings.CategoryLRTB == "rl")
+                        if (settings.CategoryLRTB == "lr")
                         {
                             arrowPositionXleft += Convert.ToInt32(settings.CategoryWidth);
                         }
-                        if (settings.CategoryLRTB == "lr")
+                        if (settings.CategoryLRTB == "rl")
                         {
                             arrowPositionXright += Convert.ToInt32(settings.CategoryWidth);
                         }
@@ -1275,7 +1275,7 @@ namespace LanraVex.Modules.LanraVexGallery
                     "			showDetailsPanel:    " + socialMediaBox.smbMainSettings.showDetailsPanel.ToString().ToLower() + "," +
                     "			//Get comment table columns\n" +
                     "			showComments:                         " +
-                    (base.UserId != -1 ? false.ToString().ToLower() : true.ToString().ToLower()) + "," +
+                    (base.UserId != -1 ? true.ToString().ToLower() : false.ToString().ToLower()) + "," +
                     "			showCommentForm:                      " + socialMediaBox.smbPermissions.AllowToComment.ToString().ToLower() + "," +
                     "			userPermissionToCommentEdit:          " + socialMediaBox.smbPermissions.CommentEditing.ToString().ToLower() + "," +
                     "			userPermissionToCommentDelete:        " + socialMediaBox.smbPermissions.CommentDeleting.ToString().ToLower() +

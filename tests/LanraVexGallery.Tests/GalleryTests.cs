@@ -39,6 +39,10 @@ namespace LanraVexGallery.Tests
             Assert.Contains("false_blankfalse0.8110false", page);
             Assert.Contains(Host.Strip("Use the arrows to browse the galleryLink to this imageClick an image to see it larger"), page);
 
+            // An inside category panel on the left pushes the left arrow in by its width.
+            host.Settings(13, "DisplayNestedGalleries=true", "CategoryInOut=In", "CategoryLRTB=lr");
+            Assert.Contains("truetb200170falsefalsetb0170falsefalse", host.Get("?mid=13"));
+
             Assert.Contains("ChameleonGallery11/DesktopModules/LanraVexGallery1false", host.Get("?mid=11"));
             Assert.Contains("ChameleonGallery1/DesktopModules/LanraVexGallery1false", host.Get("?mid=1", accept: "image/webp,*/*"));
         }
@@ -103,7 +107,7 @@ namespace LanraVexGallery.Tests
 
             Assert.Contains(Host.Strip("$(\"#ChameleonGalleryThumbnails,Details,Comments,Write a comment,Edit,Delete,Share');"), page);
             Assert.Contains("showThumbnails:true,,showDetailsPanel:false,", page);
-            Assert.Contains("showComments:true,showCommentForm:false,userPermissionToCommentEdit:false,userPermissionToCommentDelete:false,", page);
+            Assert.Contains("showComments:false,showCommentForm:false,userPermissionToCommentEdit:false,userPermissionToCommentDelete:false,", page);
             Assert.Contains("showSharingButtons:true,showFacebookButton:false,showGooglePlusButton:true,showTwitterButton:true,showLinkedinButton:false,showPinterestButton:true", page);
             Assert.Contains("falsefalseKQALA2Image", page);
             Assert.Contains("smbLightboxSettings/smbLSWBgalaxyCSS3.css", page);

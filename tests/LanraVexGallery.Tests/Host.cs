@@ -42,7 +42,7 @@ namespace LanraVexGallery.Tests
         public void Settings(int moduleId, params string[] nodes)
         {
             var settings = new XmlDocument();
-            settings.Load(Path.Combine(Repo, "src/Controls/Settings/ChameleonGallerySETTINGS1.xml"));
+            settings.Load(Path.Combine(Repo, "src/Settings/ChameleonGallerySETTINGS1.xml"));
             foreach (string node in nodes)
             {
                 string name = node.Split('=')[0];
@@ -56,7 +56,7 @@ namespace LanraVexGallery.Tests
                     settings.DocumentElement.RemoveChild(element);
                 }
             }
-            settings.Save(Path.Combine(site, "DesktopModules/LanraVexGallery/Controls/Controls/Settings/ChameleonGallerySETTINGS" + moduleId + ".xml"));
+            settings.Save(Path.Combine(site, "DesktopModules/LanraVexGallery/Controls/Settings/ChameleonGallerySETTINGS" + moduleId + ".xml"));
         }
 
         /// <summary>Runs SQL on the site's database and returns the first value it selects.</summary>
