@@ -40,8 +40,8 @@ namespace LanraVex.Modules.LanraVexGallery
         private string hintText2 = "";
         private string tooltipPosition = "";
         private string stretchHeight = "false";
-        private string arrowSetting1 = "false";
-        private string arrowSetting2 = "false";
+        private string arrowPositionXResponsive = "false";
+        private string arrowPositionYResponsive = "false";
         private string arrowDirection = "tb";
         private string categoryDirection = "tb";
         private string stretchWidth = "false";
@@ -1065,8 +1065,8 @@ namespace LanraVex.Modules.LanraVexGallery
 
                     arrowPositionY = "100";
                     arrowDirection = "bt";
-                    arrowSetting2 = "false";
-                    arrowSetting1 = "false";
+                    arrowPositionYResponsive = "false";
+                    arrowPositionXResponsive = "false";
 
                     // Offsets so the slider sits above or below the other containers
                     if (settings.TGCSSFile == "Skins/Classic")
@@ -1430,13 +1430,13 @@ namespace LanraVex.Modules.LanraVexGallery
                         arrowDirection +
                         arrowPositionXleft.ToString() +
                         arrowPositionY +
-                        arrowSetting1 +
-                        arrowSetting2 +
+                        arrowPositionXResponsive +
+                        arrowPositionYResponsive +
                         arrowDirection +
                         arrowPositionXright.ToString() +
                         arrowPositionY +
-                        arrowSetting1 +
-                        arrowSetting2 +
+                        arrowPositionXResponsive +
+                        arrowPositionYResponsive +
                         settings.ShowPlayPause.ToLower() +
                         settings.SSAutoSlidePause +
                         settings.PlayOnLoad +
