@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Xml;
-using LanraVex.Modules.LanraVexGallery;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.Localization;
 
@@ -113,10 +112,10 @@ namespace LanraVex.Modules.LanraVexGallery
                 string locfilePath = base.ControlPath.Replace("/Controls/", "/Controls/App_LocalResources/ChameleonGallery.ascx.resx");
                 // Culture code is passed on only when the portal has more than one locale.
                 // Otherwise it stays empty, so single-language portals send no culture.
-                if (new DotNetNuke.Services.Localization.LocaleController().GetLocales(base.PortalId).Count > 1)
+                if (new LocaleController().GetLocales(base.PortalId).Count > 1)
                 {
                     isMultiCultural = true;
-                    cultureCode = System.Threading.Thread.CurrentThread.CurrentCulture.ToString();
+                    cultureCode = Thread.CurrentThread.CurrentCulture.ToString();
                 }
                 else
                 {
@@ -138,9 +137,9 @@ namespace LanraVex.Modules.LanraVexGallery
                 {
                     isTouchDevice = true;
                 }
-                linkText = DotNetNuke.Services.Localization.Localization.GetString("yourLinkTxt", locfilePath);
-                hintText = DotNetNuke.Services.Localization.Localization.GetString("htt3Safgbe", locfilePath);
-                hintText2 = DotNetNuke.Services.Localization.Localization.GetString("htt3Safgbe2", locfilePath);
+                linkText = Localization.GetString("yourLinkTxt", locfilePath);
+                hintText = Localization.GetString("htt3Safgbe", locfilePath);
+                hintText2 = Localization.GetString("htt3Safgbe2", locfilePath);
 
                 // Filled by ref from cache. The DisableSharingButtons flag used later comes from
                 // here.
@@ -646,7 +645,7 @@ namespace LanraVex.Modules.LanraVexGallery
                         {
                             // The pattern is case-insensitive and tested against the whole user
                             // agent. Note that "ipad" and "kindle" also count as mobile here.
-                            Regex regex = new System.Text.RegularExpressions.Regex("((android|bb\\d+|meego).+mobile|avantgo|bada\\/|blackberry|blazer|compal|elaine|fennec|hiptop|iemobile|ip(hone|od)|ipad|iris|kindle|Android|Silk|lge |maemo|midp|mmp|netfront|opera m(ob|in)i|palm( os)?|phone|p(ixi|re)\\/|plucker|pocket|psp|series(4|6)0|smartphone|symbian|treo|up\\.(browser|link)|vodafone|wap|windows (ce|phone)|xda|xiino)", (RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled));
+                            Regex regex = new Regex("((android|bb\\d+|meego).+mobile|avantgo|bada\\/|blackberry|blazer|compal|elaine|fennec|hiptop|iemobile|ip(hone|od)|ipad|iris|kindle|Android|Silk|lge |maemo|midp|mmp|netfront|opera m(ob|in)i|palm( os)?|phone|p(ixi|re)\\/|plucker|pocket|psp|series(4|6)0|smartphone|symbian|treo|up\\.(browser|link)|vodafone|wap|windows (ce|phone)|xda|xiino)", (RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled));
                             isMobile = regex.IsMatch(Request.UserAgent);
                         }
                     }
@@ -1305,7 +1304,7 @@ namespace LanraVex.Modules.LanraVexGallery
                     lightboxLibrary = "PHOTOSWIPE";
                     string resourceFile = applicationPath + "/DesktopModules/LanraVexGallery";
                     // Text is escaped for embedding inside a JavaScript string literal.
-                    Func<string, string> localizedText = key => StringHelpers.escapeJavaScriptString(DotNetNuke.Services.Localization.Localization.GetString(key, resourceFile));
+                    Func<string, string> localizedText = key => StringHelpers.escapeJavaScriptString(Localization.GetString(key, resourceFile));
 
                     lightboxExtraScript = (settings.LightboxSelection == "COLORBOX").ToString().ToLower() + "," +
                         resizeDuration.ToString() + "," +
@@ -1342,7 +1341,7 @@ namespace LanraVex.Modules.LanraVexGallery
                 // gallery script is emitted.
                 if (mobileSkin)
                 {
-                    ltOpenImage.Text = DotNetNuke.Services.Localization.Localization.GetString("MobileSkin", locfilePath);
+                    ltOpenImage.Text = Localization.GetString("MobileSkin", locfilePath);
                 }
                 else
                 {
