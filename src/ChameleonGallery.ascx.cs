@@ -166,9 +166,9 @@ namespace LanraVex.Modules.LanraVexGallery
                 bool thumbsBeside = false;
                 bool categoryBesideThumbs = false;
                 // On a file manager page the gallery to show comes from the query string.
-                if (Request.QueryString[Constants.ia3GalleryViewsDataGalleryID] != null && Request.QueryString["GalleryViewsID"] != null)
+                if (Request.QueryString[Constants.ia3GalleryViewsDataGalleryID] != null && Request.QueryString[Constants.ia3GalleryViewsGalleryModuleId] != null)
                 {
-                    if (Request.QueryString["GalleryViewsID"] == base.ModuleId.ToString())
+                    if (Request.QueryString[Constants.ia3GalleryViewsGalleryModuleId] == base.ModuleId.ToString())
                     {
                         settings.GalleryID = Request.QueryString[Constants.ia3GalleryViewsDataGalleryID];
                     }
