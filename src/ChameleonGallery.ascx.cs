@@ -397,7 +397,7 @@ namespace LanraVex.Modules.LanraVexGallery
                 }
                 else
                 {
-                    settings.SliderEffect = "createjs.Ease." + settings.SliderEffect.ToLower() + "";
+                    settings.SliderEffect = "createjs.Ease." + settings.SliderEffect.ToLower();
                 }
 
                 // The stored flag is turned into a link target. Only the exact string "true" opens
@@ -1018,7 +1018,7 @@ namespace LanraVex.Modules.LanraVexGallery
                         {
                             // Every stacked button shifts right by the category width so it stays
                             // clear of a category panel on the right.
-                            downloadPositionX = fullscreenPositionX = sharingPositionX = emailPositionX = Convert.ToInt32(emailPositionX) + Convert.ToInt32(settings.CategoryWidth);
+                            downloadPositionX = fullscreenPositionX = sharingPositionX = emailPositionX = emailPositionX + Convert.ToInt32(settings.CategoryWidth);
 
                             if (settings.DisplayNestedGalleries == "true")
                             {
@@ -1274,7 +1274,7 @@ namespace LanraVex.Modules.LanraVexGallery
                     "			showDetailsPanel:    " + socialMediaBox.smbMainSettings.showDetailsPanel.ToString().ToLower() + "," +
                     "			//Get comment table columns\n" +
                     "			showComments:                         " +
-                    (base.UserId != -1 ? true.ToString().ToLower() : false.ToString().ToLower()) + "," +
+                    (base.UserId != -1).ToString().ToLower() + "," +
                     "			showCommentForm:                      " + socialMediaBox.smbPermissions.AllowToComment.ToString().ToLower() + "," +
                     "			userPermissionToCommentEdit:          " + socialMediaBox.smbPermissions.CommentEditing.ToString().ToLower() + "," +
                     "			userPermissionToCommentDelete:        " + socialMediaBox.smbPermissions.CommentDeleting.ToString().ToLower() +
@@ -1508,10 +1508,10 @@ namespace LanraVex.Modules.LanraVexGallery
                         CSSThemeDisplayStyle;
                 }
             }
-            catch (Exception w)
+            catch (Exception exc)
             {
                 // Any failure while loading leaves the literals empty and is logged, not shown.
-                DataAcess.LogException(w, "DesktopModules_LanraVexGallery_Controls_ChameleonGallery:Load", base.UserId, PortalSettings);
+                DataAcess.LogException(exc, "DesktopModules_LanraVexGallery_Controls_ChameleonGallery:Load", base.UserId, PortalSettings);
             }
         }
         /// <summary>
